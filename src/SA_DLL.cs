@@ -56,6 +56,15 @@ namespace SqlAssist {
 			ExecOECommandProc ExecOECommand = WIN.LoadProcAddr<ExecOECommandProc>("SqlAssistPrefs.dll", "ExecOECommand");
 			ExecOECommand(cmdPtr);
 		}
+		public static void ExecOECommand(OECommand cmd) {
+			IntPtr cmdPtr = Marshal.GetComInterfaceForObject(cmd, typeof(IOECommand));
+			try {
+				SA_DLL.ExecOECommand(cmdPtr);
+			}
+			finally {
+				Marshal.Release(cmdPtr);
+			}
+		}
 	}
  
 	public class OECommand : IOECommand {
