@@ -8,28 +8,28 @@ using System.Security;
 namespace SqlAssist
 { 
 	/// <summary>
-	/// Thin kernel32 bindings; module handles are kept as int, matching the signatures below.
+	/// Thin kernel32 bindings; module handles are kept as IntPtr, matching the signatures below.
 	/// </summary>
 	public static class WIN {
 		[DllImport("kernel32.dll", EntryPoint = "GetModuleHandle")]
-		public static extern int GetModuleHandle(string lpModuleName); 
+		public static extern IntPtr GetModuleHandle(string lpModuleName); 
 
 		[DllImport("kernel32.dll", EntryPoint = "GetModuleFileName", SetLastError = true)]
 		[SuppressUnmanagedCodeSecurity]
-		public static extern uint GetModuleFileName([In] int hModule, [Out] StringBuilder lpFilename, [In][MarshalAs(UnmanagedType.U4)] int nSize);
+		public static extern uint GetModuleFileName([In] IntPtr hModule, [Out] StringBuilder lpFilename, [In][MarshalAs(UnmanagedType.U4)] int nSize);
 		
 		[DllImport("kernel32.dll", EntryPoint = "LoadLibrary")]
-		public static extern int LoadLibrary(string dllName);
+		public static extern IntPtr LoadLibrary(string dllName);
 		
 		[DllImport("kernel32.dll", EntryPoint = "GetProcAddress")]
-		public static extern IntPtr GetProcAddress(int hModule, string procedureName);
+		public static extern IntPtr GetProcAddress(IntPtr hModule, string procedureName);
 
 		public static T LoadProcAddr<T>(string dllName, string procName) where T : class {
 			// Check if dll is already loaded into process
-			int hModule = WIN.GetModuleHandle(dllName);
+			IntPtr hModule = WIN.GetModuleHandle(dllName);
 			// Zero means the DLL is not mapped yet, so it is loaded from this add-in's own
 			// directory rather than the search path.
-			if (hModule == 0) {
+			if (hModule == IntPtr.Zero) {
 				string dir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 				string dllPath = Path.Combine(dir, dllName);      
 				hModule = WIN.LoadLibrary(dllPath); 

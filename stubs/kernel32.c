@@ -1,5 +1,5 @@
 /* Stand-in for Windows' kernel32: the three functions that WIN.LoadProcAddr calls, over dlopen.
-   Module handles are small ints of its own that stand for dlopen's pointers. */
+   A module handle is dlopen's own pointer, as Windows' is the module's address. */
 #include <dlfcn.h>
 #include <string.h>
 #include <strings.h>
@@ -15,27 +15,32 @@ static const char *file_name(const char *path) {
 	return slash ? slash + 1 : path;
 }
 
-int GetModuleHandle(const char *name) {
+void *GetModuleHandle(const char *name) {
 	for (int i = 0; i < count; i++)
 		if (strcasecmp(names[i], file_name(name)) == 0)
-			return i + 1;
-	return 0;
+			return modules[i];
+	return NULL;
 }
 
-int LoadLibrary(const char *path) {
+void *LoadLibrary(const char *path) {
 	void *module = dlopen(path, RTLD_NOW);
 	if (!module)
-		return 0;
+		return NULL;
 	for (int i = 0; i < count; i++)
 		if (modules[i] == module)
-			return i + 1;
+			return module;
 	if (count == MAX_MODULES)
-		return 0;
+		return NULL;
 	modules[count] = module;
 	names[count] = strdup(file_name(path));
-	return ++count;
+	count++;
+	return module;
 }
 
-void *GetProcAddress(int module, const char *name) {
-	return module > 0 && module <= count ? dlsym(modules[module - 1], name) : NULL;
+/* A handle that no LoadLibrary gave is refused, as Windows refuses one that names no module */
+void *GetProcAddress(void *module, const char *name) {
+	for (int i = 0; i < count; i++)
+		if (modules[i] == module)
+			return dlsym(module, name);
+	return NULL;
 }

@@ -54,4 +54,11 @@ public class SA_DLLTests {
 		Assert.ThrowsAny<Exception>(() => WIN.LoadProcAddr<Export>("SqlAssistPrefs.dll", "NoSuchExport"));
 		Assert.ThrowsAny<Exception>(() => WIN.LoadProcAddr<Export>("NoSuch.dll", "LicenseType"));
 	}
+
+	[Fact]
+	public void AKeptModuleHandleStillFindsItsExports() {
+		SA_DLL.LicenseType();
+		var modules = new[] { WIN.GetModuleHandle("SqlAssistPrefs.dll") };
+		Assert.NotEqual(IntPtr.Zero, WIN.GetProcAddress(modules[0], "LicenseType"));
+	}
 }
