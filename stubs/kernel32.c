@@ -15,6 +15,13 @@ static const char *file_name(const char *path) {
 	return slash ? slash + 1 : path;
 }
 
+static int known(void *module) {
+	for (int i = 0; i < count; i++)
+		if (modules[i] == module)
+			return 1;
+	return 0;
+}
+
 void *GetModuleHandle(const char *name) {
 	for (int i = 0; i < count; i++)
 		if (strcasecmp(names[i], file_name(name)) == 0)
@@ -26,9 +33,8 @@ void *LoadLibrary(const char *path) {
 	void *module = dlopen(path, RTLD_NOW);
 	if (!module)
 		return NULL;
-	for (int i = 0; i < count; i++)
-		if (modules[i] == module)
-			return module;
+	if (known(module))
+		return module;
 	if (count == MAX_MODULES)
 		return NULL;
 	modules[count] = module;
@@ -39,8 +45,5 @@ void *LoadLibrary(const char *path) {
 
 /* A handle that no LoadLibrary gave is refused, as Windows refuses one that names no module */
 void *GetProcAddress(void *module, const char *name) {
-	for (int i = 0; i < count; i++)
-		if (modules[i] == module)
-			return dlsym(module, name);
-	return NULL;
+	return known(module) ? dlsym(module, name) : NULL;
 }

@@ -58,6 +58,7 @@ public class SA_DLLTests {
 	[Fact]
 	public void AKeptModuleHandleStillFindsItsExports() {
 		SA_DLL.LicenseType();
+		// Stored, as a caller keeps it, so that only the handle's declared width survives
 		var modules = new[] { WIN.GetModuleHandle("SqlAssistPrefs.dll") };
 		Assert.NotEqual(IntPtr.Zero, WIN.GetProcAddress(modules[0], "LicenseType"));
 	}
