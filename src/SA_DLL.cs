@@ -24,7 +24,7 @@ namespace SqlAssist {
 		public static void LogError(Exception e, string ctx, string msg) {
 			// Only the "Connect" context shows a message box, and then just the exception message
 			// instead of the full trace.
-			bool messageBox = (ctx == "Connect") ? true : false;
+			bool messageBox = ctx == "Connect";
 			// Create message to show to user
 			string text = "Context: " + ctx + "\n";
 			if (e != null) {
