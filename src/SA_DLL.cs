@@ -114,10 +114,10 @@ namespace SqlAssist {
 				// The new blank script becomes the active document, which the next line relies on
 				// to find it.
 				ServiceCache.ScriptFactory.CreateNewBlankScript(ScriptType.Sql);
-				EnvDTE.Document x = ServiceCache.ExtensibilityModel.Application.ActiveDocument; 
-				EnvDTE.TextDocument textDoc = (EnvDTE.TextDocument)x.Object(null);
+				EnvDTE.Document doc = ServiceCache.ExtensibilityModel.Application.ActiveDocument; 
+				EnvDTE.TextDocument textDoc = (EnvDTE.TextDocument)doc.Object(null);
 				textDoc.EndPoint.CreateEditPoint().Insert(text);
-				x.Activate();
+				doc.Activate();
 				if (exec) {
 					// The execute command goes to the focused window, so the document must be
 					// activated first or another window could receive it.
